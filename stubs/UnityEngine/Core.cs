@@ -196,7 +196,7 @@ namespace UnityEngine
             bool active = gameObject.activeInHierarchy;
             if (active == on) return;
             on = active;
-            if (!active) Coroutine.s_running.RemoveAll(c => c.owner == this);
+            if (!active) Coroutine.s_running.FindAll(c => c.owner == this).ForEach(c => c.Stop());
             Send(active ? "OnEnable" : "OnDisable");
         }
     }
@@ -211,11 +211,7 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            routine.stopped = true;
-            Coroutine.s_running.Remove(routine);
-        }
+        public void StopCoroutine(Coroutine routine) => routine.Stop();
     }
 
     public class WaitForSeconds
@@ -229,7 +225,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> s_running = new List<Coroutine>();
         internal Behaviour owner;
         internal IEnumerator routine;
-        internal bool stopped;
+        bool stopped;
         int _frame;
         float _resumeAt;
 
@@ -241,6 +237,12 @@ namespace UnityEngine
             _frame = Time.frameCount;
             _resumeAt = routine.Current is WaitForSeconds wait ? Time.time + wait.seconds : 0f;
             s_running.Add(this);
+        }
+
+        internal void Stop()
+        {
+            stopped = true;
+            s_running.Remove(this);
         }
 
         internal bool Due => _frame < Time.frameCount && _resumeAt <= Time.time;
