@@ -22,10 +22,10 @@ public class PortraitAndTopHalfSetup : MonoBehaviour
         Screen.orientation = ScreenOrientation.Portrait;
 
         // Optionaler: gute Desktop-Auflösung im Editor / Standalone
-        if (setStandaloneResolution)
+        if (setStandaloneResolution && !Application.isMobilePlatform)
         {
             // Portrait 9:16 window size; it takes effect only when setStandaloneResolution is
-            // enabled.
+            // enabled and not on mobile, which keeps its native resolution.
             Screen.SetResolution(1080, 1920, FullScreenMode.Windowed);
         }
 

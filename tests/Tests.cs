@@ -210,13 +210,17 @@ public class JobTests : System.IDisposable
         Assert.Equal(new[] { false, true }, _clicks.ConvertAll(c => c.hasHit));
     }
 
-    [Fact]
-    public void PortraitSetup_WithoutStandaloneResolution_KeepsSizeAndFullViewport()
+    [Theory]
+    [InlineData(false, false)]
+    [InlineData(true, true)]  // on mobile the native resolution stays
+    public void PortraitSetup_WithoutStandaloneResolution_KeepsSizeAndFullViewport(bool standaloneResolution, bool mobile)
     {
         Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);
         var setup = AddCamera();
-        setup.setStandaloneResolution = false;
+        setup.setStandaloneResolution = standaloneResolution;
+        Application.isMobilePlatform = mobile;
         _root.SetActive(true);
+        Application.isMobilePlatform = false;
         Assert.Equal((1920, 1080, ScreenOrientation.Portrait), (Screen.width, Screen.height, Screen.orientation));
         Assert.Equal(new Rect(0f, 0f, 1f, 1f), setup.GetComponent<Camera>().rect);
     }

@@ -78,6 +78,8 @@ namespace UnityEngine
     public static class Application
     {
         public static event Action quitting;
+        /// <summary>False, as on a desktop; the host sets it to play a phone.</summary>
+        public static bool isMobilePlatform { get; set; }
         public static void Quit() => quitting?.Invoke();
     }
 
