@@ -1,4 +1,4 @@
-// Plays the engine's part: builds the example scene of ../shared/JOBS.md with the project's
+// Plays the engine's part: builds an example scene with the project's
 // classes, then turns typed commands into input and steps frames through the stand-in engine.
 using System;
 using System.Collections.Generic;

@@ -14,14 +14,14 @@ using Xunit;
 /// the player's input through the stand-in engine and destroys the root at the end. Screen points
 /// are those of the example scene: 100 pixels a world unit, screen (540, 960) is world (0, 0).
 /// </summary>
-public class JobTests : System.IDisposable
+public class SceneTests : System.IDisposable
 {
     readonly GameObject _root = new GameObject("Root");
     readonly List<ClickInteractor.ClickInfo> _clicks = new List<ClickInteractor.ClickInfo>();
     int _quits;
     GameObject _phone, _sign, _hint, _chatPanel, _infoPanel, _content;
 
-    public JobTests()
+    public SceneTests()
     {
         _root.SetActive(false);
         ClickInteractor.OnClick += _clicks.Add;
@@ -156,7 +156,7 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void J1_QuitButtonAndEscapeQuit()
+    public void QuitGame_ButtonAndEscapeQuit()
     {
         var quit = AddQuitButton();
         quit.alsoQuitOnEscape = true;
@@ -195,7 +195,7 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void J2_PortraitScreenAndTopHalfViewport()
+    public void PortraitSetup_PortraitScreenAndTopHalfViewport()
     {
         Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);
         Screen.orientation = ScreenOrientation.LandscapeLeft;
@@ -226,7 +226,7 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void J3_ClickAndTapRaiseOnClick_DragDoesNot()
+    public void ClickInteractor_ClickAndTapRaiseOnClick_DragDoesNot()
     {
         AddCamera();
         var phone = Target("Phone", -2f, 5f);
@@ -260,7 +260,7 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void J4_SceneClicksSwitchPanels()
+    public void PanelBinder_SceneClicksSwitchPanels()
     {
         BuildPanels();
         _root.SetActive(true);
@@ -291,7 +291,7 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void J5_BinderWithoutBindingsRegistersDoors()
+    public void PanelBinder_WithoutBindingsRegistersDoors()
     {
         AddCamera();
         Target("Door", 0f, 2f).AddComponent<SlidingDoorController>();
@@ -305,7 +305,7 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void J6_HasBindingForTransform()
+    public void PanelBinder_HasBindingForTransform()
     {
         var binder = BuildPanels();
         var antenna = Make("Antenna", _phone);
@@ -325,7 +325,7 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void J7_ChatShowsMessagesAfterTheirDelays()
+    public void ChatSequence_ShowsMessagesAfterTheirDelays()
     {
         var chat = Chat("Chat", _root, 3, 0f, 1f, 1f);
         var sequence = chat.GetComponent<ChatSequenceController>();
@@ -367,7 +367,7 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void J8_EachOpeningPlaysTheNextChat()
+    public void ChatGroupSwitcher_EachOpeningPlaysTheNextChat()
     {
         var panel = ChatPanel(out var switcher);
         _root.SetActive(true);
@@ -412,7 +412,7 @@ public class JobTests : System.IDisposable
     }
 
     [Fact]
-    public void J9_EditorResetAndValidate()
+    public void ChatComponents_EditorResetAndValidate()
     {
         var chats = Make("Chats");
         var switcher = chats.AddComponent<ChatGroupSwitcher>();
