@@ -32,6 +32,7 @@ public class SceneTests : System.IDisposable
     {
         ClickInteractor.OnClick -= _clicks.Add;
         Application.quitting -= CountQuit;
+        Application.isMobilePlatform = false;
         Object.Destroy(_root);
     }
 
@@ -213,14 +214,13 @@ public class SceneTests : System.IDisposable
     [Theory]
     [InlineData(false, false)]
     [InlineData(true, true)]  // on mobile the native resolution stays
-    public void PortraitSetup_WithoutStandaloneResolution_KeepsSizeAndFullViewport(bool standaloneResolution, bool mobile)
+    public void PortraitSetup_NoStandaloneResolutionOrMobile_KeepsSizeAndFullViewport(bool standaloneResolution, bool mobile)
     {
         Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);
         var setup = AddCamera();
         setup.setStandaloneResolution = standaloneResolution;
         Application.isMobilePlatform = mobile;
         _root.SetActive(true);
-        Application.isMobilePlatform = false;
         Assert.Equal((1920, 1080, ScreenOrientation.Portrait), (Screen.width, Screen.height, Screen.orientation));
         Assert.Equal(new Rect(0f, 0f, 1f, 1f), setup.GetComponent<Camera>().rect);
     }
